@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
 using Photon.Realtime;
@@ -43,7 +44,6 @@ namespace Photon.Pun
                 return false;
             }
             var address = (Environment.GetEnvironmentVariable("PHOTON_SERVER") ?? "127.0.0.1:5055").Split(':');
-            NetworkClientState = ClientState.ConnectingToMasterServer;
             try
             {
                 var stream = new TcpClient(address[0], int.Parse(address[1])).GetStream();
@@ -75,7 +75,6 @@ namespace Photon.Pun
             catch (IOException)
             {
             }
-            inbox.Enqueue(new JsonObject { ["ev"] = "disconnected" });
         }
 
         static void Send(string op, JsonObject message)
@@ -99,25 +98,21 @@ namespace Photon.Pun
 
         public static void CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
         {
-            NetworkClientState = ClientState.Joining;
             Send("create", new JsonObject { ["room"] = roomName, ["max"] = roomOptions.MaxPlayers, ["open"] = roomOptions.IsOpen, ["visible"] = roomOptions.IsVisible });
         }
 
         public static void JoinRoom(string roomName)
         {
-            NetworkClientState = ClientState.Joining;
             Send("join", new JsonObject { ["room"] = roomName });
         }
 
         public static void JoinRandomRoom()
         {
-            NetworkClientState = ClientState.Joining;
             Send("random", new JsonObject());
         }
 
         public static void LeaveRoom()
         {
-            NetworkClientState = ClientState.Leaving;
             Send("leave", new JsonObject());
         }
 
@@ -175,12 +170,8 @@ namespace Photon.Pun
                 case JsonArray a: return new Quaternion((float)a[0], (float)a[1], (float)a[2], (float)a[3]);
                 case JsonObject o: return (int)o["i"];
             }
-            switch (node.GetValueKind())
-            {
-                case System.Text.Json.JsonValueKind.String: return (string)node;
-                case System.Text.Json.JsonValueKind.Number: return (float)node;
-                default: return (bool)node;
-            }
+            var kind = node.GetValueKind();
+            return kind == JsonValueKind.String ? (string)node : kind == JsonValueKind.Number ? (float)node : (object)(bool)node;
         }
 
         static void Callback(Action<MonoBehaviourPunCallbacks> call)
@@ -209,16 +200,27 @@ namespace Photon.Pun
             }
             foreach (var view in Object.FindObjectsOfType<PhotonView>().Where(v => v.Owner == LocalPlayer))
             {
-                var stream = new PhotonStream(true, new List<object>());
-                foreach (var observed in view.gameObject.GetComponents<IPunObservable>())
-                {
-                    observed.OnPhotonSerializeView(stream, new PhotonMessageInfo());
-                }
+                var stream = Observe(view, new PhotonStream(true, new List<object>()));
                 if (stream.values.Count > 0)
                 {
                     Raise("ser", new JsonObject { ["id"] = view.ViewID, ["values"] = new JsonArray(stream.values.Select(Wire).ToArray()) });
                 }
             }
+        }
+
+        static PhotonStream Observe(PhotonView view, PhotonStream stream)
+        {
+            foreach (var observed in view.gameObject.GetComponents<IPunObservable>())
+            {
+                observed.OnPhotonSerializeView(stream, new PhotonMessageInfo());
+            }
+            return stream;
+        }
+
+        static Player AddPlayer(JsonNode p)
+        {
+            var actor = (int)p["actor"];
+            return players[actor] = actor == LocalPlayer.ActorNumber ? LocalPlayer : new Player { ActorNumber = actor, NickName = (string)p["nick"] };
         }
 
         static void Handle(JsonObject m)
@@ -244,13 +246,13 @@ namespace Photon.Pun
                     LocalPlayer.ActorNumber = (int)m["actor"];
                     foreach (var p in m["players"].AsArray())
                     {
-                        players[(int)p["actor"]] = (int)p["actor"] == LocalPlayer.ActorNumber ? LocalPlayer : new Player { ActorNumber = (int)p["actor"], NickName = (string)p["nick"] };
+                        AddPlayer(p);
                     }
                     NetworkClientState = ClientState.Joined;
                     Callback(c => c.OnJoinedRoom());
                     break;
                 case "entered":
-                    var entered = players[(int)m["actor"]] = new Player { ActorNumber = (int)m["actor"], NickName = (string)m["nick"] };
+                    var entered = AddPlayer(m);
                     Callback(c => c.OnPlayerEnteredRoom(entered));
                     break;
                 case "playerleft":
@@ -265,9 +267,6 @@ namespace Photon.Pun
                     players.Clear();
                     Callback(c => c.OnLeftRoom());
                     connectedNext = true;
-                    break;
-                case "disconnected":
-                    NetworkClientState = ClientState.Disconnected;
                     break;
                 case "inst":
                     Spawn((string)m["prefab"], (Vector3)Unwire(m["pos"]), (Quaternion)Unwire(m["rot"]), (int)m["id"], from);
@@ -284,11 +283,7 @@ namespace Photon.Pun
                     }
                     break;
                 case "ser" when view != null:
-                    var stream = new PhotonStream(false, m["values"].AsArray().Select(Unwire).ToList());
-                    foreach (var observed in view.gameObject.GetComponents<IPunObservable>())
-                    {
-                        observed.OnPhotonSerializeView(stream, new PhotonMessageInfo());
-                    }
+                    Observe(view, new PhotonStream(false, m["values"].AsArray().Select(Unwire).ToList()));
                     break;
                 case "load" when AutomaticallySyncScene:
                     IsMessageQueueRunning = false;

@@ -103,6 +103,6 @@ namespace Photon.Realtime
 
     public enum ClientState
     {
-        PeerCreated, ConnectingToMasterServer, ConnectedToMasterServer, JoinedLobby, Joining, Joined, Leaving, Disconnected
+        PeerCreated, ConnectedToMasterServer, JoinedLobby, Joined, Disconnected
     }
 }

@@ -82,10 +82,7 @@ public static class RoomServer
         }
     }
 
-    static void Send(Peer peer, JsonObject message)
-    {
-        Send(peer, message.ToJsonString());
-    }
+    static void Send(Peer peer, JsonObject message) => Send(peer, message.ToJsonString());
 
     static void Send(Peer peer, string line)
     {
@@ -153,10 +150,7 @@ public static class RoomServer
         }
     }
 
-    static void Fail(Peer peer, string op, string message)
-    {
-        Send(peer, new JsonObject { ["ev"] = "failed", ["failed"] = op, ["message"] = message });
-    }
+    static void Fail(Peer peer, string op, string message) => Send(peer, new JsonObject { ["ev"] = "failed", ["failed"] = op, ["message"] = message });
 
     static void Join(Peer peer, Room room)
     {

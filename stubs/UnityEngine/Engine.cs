@@ -5,9 +5,9 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class Collider : Component
+    public abstract class Collider : Component
     {
-        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
+        public abstract Bounds bounds { get; }
     }
 
     public class BoxCollider : Collider
@@ -41,10 +41,7 @@ namespace UnityEngine
             return new Bounds(center, extents * 2);
         }
 
-        internal static bool Intersects(Bounds a, Bounds b)
-        {
-            return a.min.x < b.max.x && b.min.x < a.max.x && a.min.y < b.max.y && b.min.y < a.max.y && a.min.z < b.max.z && b.min.z < a.max.z;
-        }
+        internal static bool Intersects(Bounds a, Bounds b) => Enumerable.Range(0, 3).All(i => a.min[i] < b.max[i] && b.min[i] < a.max[i]);
 
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask)
         {
@@ -52,25 +49,21 @@ namespace UnityEngine
             return Object.FindObjectsOfType<Collider>().Where(c => (layerMask & 1 << c.gameObject.layer) != 0 && Intersects(box, c.bounds)).ToArray();
         }
 
+        /// <summary>The nearest box that the ray enters; boxes holding the origin are left out.</summary>
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
-            var nearest = maxDistance;
-            var d = direction.normalized;
-            foreach (var c in Object.FindObjectsOfType<Collider>())
+            var (nearest, d) = (maxDistance, direction.normalized);
+            foreach (var box in Object.FindObjectsOfType<Collider>().Select(c => c.bounds).Where(b => !Intersects(b, new Bounds(origin, Vector3.zero))))
             {
                 var (enter, exit) = (0f, float.MaxValue);
-                var (o, lo, hi) = (new[] { origin.x, origin.y, origin.z }, new[] { c.bounds.min.x, c.bounds.min.y, c.bounds.min.z }, new[] { c.bounds.max.x, c.bounds.max.y, c.bounds.max.z });
-                var dir = new[] { d.x, d.y, d.z };
-                var outside = false;
                 for (int i = 0; i < 3; i++)
                 {
-                    outside |= o[i] < lo[i] || o[i] > hi[i];
-                    var (t1, t2) = ((lo[i] - o[i]) / dir[i], (hi[i] - o[i]) / dir[i]);
-                    enter = Math.Max(enter, float.IsNaN(t1) ? 0 : Math.Min(t1, t2));
-                    exit = Math.Min(exit, float.IsNaN(t2) ? float.MaxValue : Math.Max(t1, t2));
+                    var (t1, t2) = ((box.min[i] - origin[i]) / d[i], (box.max[i] - origin[i]) / d[i]);
+                    enter = float.IsNaN(t1) ? enter : Math.Max(enter, Math.Min(t1, t2));
+                    exit = float.IsNaN(t2) ? exit : Math.Min(exit, Math.Max(t1, t2));
                 }
-                if (outside && enter <= exit && enter <= nearest)
+                if (enter <= exit && enter < nearest)
                 {
                     nearest = enter;
                     hitInfo.point = origin + d * enter;
@@ -92,15 +85,15 @@ namespace UnityEngine
 
     public static class Input
     {
-        public static bool GetKey(KeyCode key) => PlayerLoop.held.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => PlayerLoop.down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => PlayerLoop.up.Contains(key);
+        public static bool GetKey(KeyCode key) => PlayerLoop.Held.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => PlayerLoop.Down.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => PlayerLoop.Up.Contains(key);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
 
         public static float GetAxis(string axisName)
         {
             float Held(KeyCode key) => GetKey(key) ? 1 : 0;
-            return axisName == "Mouse X" ? PlayerLoop.mouseX : axisName == "Horizontal" ? Held(KeyCode.D) - Held(KeyCode.A) : Held(KeyCode.W) - Held(KeyCode.S);
+            return axisName == "Mouse X" ? PlayerLoop.MouseX : axisName == "Horizontal" ? Held(KeyCode.D) - Held(KeyCode.A) : Held(KeyCode.W) - Held(KeyCode.S);
         }
     }
 

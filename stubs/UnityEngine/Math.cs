@@ -17,6 +17,7 @@ namespace UnityEngine
         public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 up => new Vector3(0, 1, 0);
         public static Vector3 forward => new Vector3(0, 0, 1);
+        public float this[int index] => index == 0 ? x : index == 1 ? y : z;
         public float sqrMagnitude => x * x + y * y + z * z;
         public Vector3 normalized => this / MathF.Sqrt(sqrMagnitude);
 

@@ -87,22 +87,22 @@ namespace UnityEngine.EventSystems
         void Update()
         {
             var data = new PointerEventData();
-            if (PlayerLoop.pointer != hovered)
+            if (PlayerLoop.Pointer != hovered)
             {
                 foreach (var handler in Chain(hovered).OfType<IPointerExitHandler>())
                 {
                     handler.OnPointerExit(data);
                 }
-                hovered = PlayerLoop.pointer;
+                hovered = PlayerLoop.Pointer;
                 foreach (var handler in Chain(hovered).OfType<IPointerEnterHandler>())
                 {
                     handler.OnPointerEnter(data);
                 }
             }
             var button = Chain(hovered).OfType<UI.Button>().FirstOrDefault();
-            if (PlayerLoop.click && button != null && button.IsInteractable())
+            if (PlayerLoop.Click && button != null && button.IsInteractable())
             {
-                PlayerLoop.click = false;
+                PlayerLoop.Click = false;
                 button.onClick.Invoke();
             }
         }

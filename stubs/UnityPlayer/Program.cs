@@ -58,10 +58,6 @@ public static class Program
         {
             Thread.Sleep(due);
         }
-        else if (due < TimeSpan.FromSeconds(-1))
-        {
-            frames = (long)(clock.Elapsed.TotalSeconds * 60);
-        }
     }
 
     public static void Execute(string line)
@@ -76,14 +72,18 @@ public static class Program
                 break;
             case "click":
             case "hover":
-                PlayerLoop.Pointer(rest == "" ? null : Find(rest), words[0] == "click");
+                (PlayerLoop.Pointer, PlayerLoop.Click) = (rest == "" ? null : Find(rest), words[0] == "click");
                 break;
             case "down":
+                PlayerLoop.Held.Add(Enum.Parse<KeyCode>(rest));
+                PlayerLoop.Down.Add(Enum.Parse<KeyCode>(rest));
+                break;
             case "up":
-                PlayerLoop.Key(Enum.Parse<KeyCode>(rest), words[0] == "down");
+                PlayerLoop.Held.Remove(Enum.Parse<KeyCode>(rest));
+                PlayerLoop.Up.Add(Enum.Parse<KeyCode>(rest));
                 break;
             case "mouse":
-                PlayerLoop.Mouse(float.Parse(rest, CultureInfo.InvariantCulture));
+                PlayerLoop.MouseX = float.Parse(rest, CultureInfo.InvariantCulture);
                 break;
             case "wait":
                 for (int i = 1; i < float.Parse(rest, CultureInfo.InvariantCulture) * 60; i++)
