@@ -1,3 +1,4 @@
+using System.Linq;
 using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;
@@ -105,14 +106,14 @@ public class WatingRoomManager : GameManager, IPunObservable
 
     public override void OnPlayerLeftRoom(Player otherPlayer)
     {
-        UpdatePlayerList();
-
         // Flags are indexed by list position, and the list shrinks when someone leaves, so old
         // flags would point at the wrong players.
         for(int i=0; i<4; i++)
         {
             Ready[i] = false;
         }
+
+        UpdatePlayerList();
     }
 
 
@@ -165,6 +166,13 @@ public class WatingRoomManager : GameManager, IPunObservable
             if (PlayerArray[i].NickName== nickname)
             {
                 Ready[i] = true;
+                UpdatePlayerList();
+                // Once every player in the room is ready, the master client loads the stage and
+                // the others follow through AutomaticallySyncScene.
+                if (PhotonNetwork.IsMasterClient && Ready.Take(PlayerArray.Length).All(ready => ready))
+                {
+                    PhotonNetwork.LoadLevel("Stage1");
+                }
                 return;
             }
         }
@@ -199,8 +207,6 @@ public class WatingRoomManager : GameManager, IPunObservable
         photonView.RPC("ReadyMessage", RpcTarget.Others,nickname);
 
         ReadyMessage(nickname);
-
-        UpdatePlayerList();
 
         
         DisableReadyMenu();
