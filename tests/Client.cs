@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -9,9 +10,10 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>A game client in its own process, driven through its standard input.</summary>
-sealed class Client : IDisposable
+sealed class Client
 {
     static readonly int port = RoomServer.Start(0);
+    static readonly List<Client> started = new List<Client>();
     readonly Process process;
     readonly StringBuilder output = new StringBuilder();
 
@@ -28,6 +30,7 @@ sealed class Client : IDisposable
             }
         };
         process.BeginOutputReadLine();
+        started.Add(this);
         Expect("gui JoinedLobby");
     }
 
@@ -68,9 +71,10 @@ sealed class Client : IDisposable
         return screen;
     }
 
-    public void Dispose()
+    public static void StopAll()
     {
-        process.Kill();
-        process.WaitForExit();
+        started.ForEach(client => client.process.Kill());
+        started.ForEach(client => client.process.WaitForExit());
+        started.Clear();
     }
 }

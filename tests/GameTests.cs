@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-public class GameTests
+public class GameTests : System.IDisposable
 {
     const string White = "RGBA(1.000, 1.000, 1.000, 1.000)", Green = "RGBA(0.000, 1.000, 0.000, 1.000)";
 
@@ -16,10 +16,20 @@ public class GameTests
         client.Expect("scene WaitingRoom", "\"" + user + "\"");
     }
 
+    static (Client, Client) InRoom(string room)
+    {
+        var (a, b) = (new Client(), new Client());
+        Enter(a, "Ann", room, "Make Room");
+        Enter(b, "Bob", room, "Join Random Room");
+        return (a, b);
+    }
+
+    public void Dispose() => Client.StopAll();
+
     [Fact]
     public void LobbyConnectsAndJoinsTheLobby()
     {
-        using var a = new Client();
+        var a = new Client();
         a.Expect("scene Lobby", "gui JoinedLobby");
         Assert.Contains("Joined Lobby !", a.Output);
     }
@@ -27,7 +37,7 @@ public class GameTests
     [Fact]
     public void MakeRoomLoadsTheWaitingRoomWithTheOwnPlayer()
     {
-        using var a = new Client();
+        var a = new Client();
         Enter(a, "Ann", "Made", "Make Room");
         a.Expect("PlayerInfoItem(Clone) (0.00, 0.00, 0.00) \"Ann\" " + White, "Player(Clone) (0.00, 1.00, 0.00)", "nickname (0.00, 2.50, 0.00) \"Ann\"", "cursor visible=False lock=Locked");
     }
@@ -35,8 +45,8 @@ public class GameTests
     [Fact]
     public void JoinRandomRoomCreatesTheRoomWhenNoneIsFreeAndJoinsAFreeOne()
     {
-        using var a = new Client();
-        using var b = new Client();
+        var a = new Client();
+        var b = new Client();
         Enter(a, "Ann", "Fallback", "Join Random Room");
         b.Expect("\"Fallback\"");
         Enter(b, "Bob", "Other", "Join Random Room");
@@ -46,8 +56,8 @@ public class GameTests
     [Fact]
     public void RoomListShowsRoomsAndJoinsTheClickedOne()
     {
-        using var a = new Client();
-        using var b = new Client();
+        var a = new Client();
+        var b = new Client();
         Enter(a, "Ann", "Listed", "Make Room");
         b.Expect("RoomName (0.00, 0.00, 0.00) \"Listed\"", "ConnectInfo (0.00, 0.00, 0.00) \"(1/4)\"");
         b.Send("type UserId Bob", "click Listed");
@@ -58,10 +68,7 @@ public class GameTests
     [Fact]
     public void WaitingRoomGateReadyAndAllReadyLoadsStage1()
     {
-        using var a = new Client();
-        using var b = new Client();
-        Enter(a, "Ann", "Ready", "Make Room");
-        Enter(b, "Bob", "Ready", "Join Random Room");
+        var (a, b) = InRoom("Ready");
         a.Send("down W", "wait 0.5", "up W");
         a.Expect("ReadyMenu", "cursor visible=True lock=Confined");
         a.Send("click Cancel");
@@ -84,10 +91,7 @@ public class GameTests
     [Fact]
     public void EscapeMenuExitLeavesTheRoomAndClearsTheReadyFlags()
     {
-        using var a = new Client();
-        using var b = new Client();
-        Enter(a, "Ann", "Leave", "Make Room");
-        Enter(b, "Bob", "Leave", "Join Random Room");
+        var (a, b) = InRoom("Leave");
         a.Send("down W", "wait 0.5", "up W", "click Ready", "down Escape", "up Escape");
         b.Expect("\"Ann\" " + Green);
         a.Expect("EscMenu", "cursor visible=True lock=None");
@@ -103,10 +107,7 @@ public class GameTests
     [Fact]
     public void PlayerMovesTurnsShootsAndIsFollowed()
     {
-        using var a = new Client();
-        using var b = new Client();
-        Enter(a, "Ann", "Moves", "Make Room");
-        Enter(b, "Bob", "Moves", "Join Random Room");
+        var (a, b) = InRoom("Moves");
         a.Send("down W", "wait 0.3", "up W", "mouse 90");
         a.Expect("Player(Clone) (0.00, 1.00, 3.17)", "Main Camera (-5.00, 4.00, 3.17)");
         b.Expect("Player(Clone) (0.00, 1.00, 3.17)");
