@@ -17,13 +17,13 @@ public class MapGenerator : MonoBehaviour
     public Area T_AreaPrefabs;
 
     /// <summary>
-    /// Depth at which a branch stops and places the boss area instead of another piece; the start
+    /// Depth from which a branch stops and places the boss area instead of another piece; the start
     /// area's direct children count as depth 1, so with 5 a boss sits four pieces past them.
     /// </summary>
     public int bossRange = 5;
     /// <summary>
     /// Dead ends requested below this depth are turned into a random other piece one step deeper,
-    /// so short branches keep growing until they reach this depth.
+    /// so short branches keep growing until they reach the boss area or this depth.
     /// </summary>
     public int minRange = 7;
 
@@ -76,7 +76,7 @@ public class MapGenerator : MonoBehaviour
     {
         foreach (var doorway in area.doorways)
         {
-            int rand = Random.Range(0, list.Count);
+            int rand = Random.Range(0, list.Count + 1);
             list.Insert(rand, doorway);
         }
     }
@@ -88,7 +88,7 @@ public class MapGenerator : MonoBehaviour
     /// </summary>
     void Place_I_Area(int curCount, Doorway prevAvailableDoorway)
     {
-        if (curCount == bossRange)
+        if (curCount >= bossRange)
         {
             Place_Boss_Area(prevAvailableDoorway);
             return;
@@ -114,7 +114,7 @@ public class MapGenerator : MonoBehaviour
 
             if (checkAreaOverlap(curArea))
             {
-                Destroy(curArea.gameObject);
+                DestroyImmediate(curArea.gameObject);
                 return;
             }
 
@@ -164,7 +164,7 @@ public class MapGenerator : MonoBehaviour
 
     void Place_L_Area(int curCount, Doorway prevAvailableDoorway)
     {
-        if (curCount == bossRange)
+        if (curCount >= bossRange)
         {
             Place_Boss_Area(prevAvailableDoorway);
             return;
@@ -186,7 +186,7 @@ public class MapGenerator : MonoBehaviour
 
             if (checkAreaOverlap(curArea))
             {
-                Destroy(curArea.gameObject);
+                DestroyImmediate(curArea.gameObject);
                 return;
             }
 
@@ -231,7 +231,7 @@ public class MapGenerator : MonoBehaviour
 
     void Place_Plus_Area(int curCount, Doorway prevAvailableDoorway)
     {
-        if (curCount == bossRange)
+        if (curCount >= bossRange)
         {
             Place_Boss_Area(prevAvailableDoorway);
             return;
@@ -253,7 +253,7 @@ public class MapGenerator : MonoBehaviour
 
             if (checkAreaOverlap(curArea))
             {
-                Destroy(curArea.gameObject);
+                DestroyImmediate(curArea.gameObject);
                 return;
             }
 
@@ -298,7 +298,7 @@ public class MapGenerator : MonoBehaviour
 
     void Place_T_Area(int curCount, Doorway prevAvailableDoorway)
     {
-        if (curCount == bossRange)
+        if (curCount >= bossRange)
         {
             Place_Boss_Area(prevAvailableDoorway);
             return;
@@ -320,7 +320,7 @@ public class MapGenerator : MonoBehaviour
 
             if (checkAreaOverlap(curArea))
             {
-                Destroy(curArea.gameObject);
+                DestroyImmediate(curArea.gameObject);
                 return;
             }
 
@@ -419,7 +419,7 @@ public class MapGenerator : MonoBehaviour
 
             if (checkAreaOverlap(curArea))
             {
-                Destroy(curArea.gameObject);
+                DestroyImmediate(curArea.gameObject);
                 return;
             }
 
@@ -486,6 +486,7 @@ public class MapGenerator : MonoBehaviour
         // counting as overlapping.
         bounds.Expand(-0.1f);
 
+        Physics.SyncTransforms();
         var cols = Physics.OverlapBox(bounds.center, bounds.size / 2, area.transform.rotation, areaLayerMask);
         Debug.Log(cols.Length);
         if (cols.Length > 0)

@@ -96,10 +96,10 @@ public class PlayerCtrl : MonoBehaviourPunCallbacks, IPunObservable
         AnimationCtrl();
     }
     [PunRPC]
-    void LunchBullet()
+    void LunchBullet(Quaternion rotation)
     {
         audio.PlayOneShot(fireSfx, 1.0f);
-        Instantiate(Bullet, LunchPos.position, LunchPos.rotation);
+        Instantiate(Bullet, LunchPos.position, rotation);
     }
 
     void LunchPosRotCtrl()
@@ -149,8 +149,8 @@ public class PlayerCtrl : MonoBehaviourPunCallbacks, IPunObservable
         {
             // The shot is sent to others and fired locally, so each client spawns its own bullet
             // and the shooter's does not wait on the network.
-            photonView.RPC("LunchBullet", RpcTarget.Others, null);
-            LunchBullet();
+            photonView.RPC("LunchBullet", RpcTarget.Others, LunchPos.rotation);
+            LunchBullet(LunchPos.rotation);
         }
     }
     
@@ -195,7 +195,7 @@ public class PlayerCtrl : MonoBehaviourPunCallbacks, IPunObservable
         }
         else if (Input.GetKeyUp(KeyCode.W) || Input.GetKeyUp(KeyCode.S))
         {
-            if (Input.GetKey(KeyCode.A) || Input.GetKey(KeyCode.D))
+            if (Input.GetKey(KeyCode.W) || Input.GetKey(KeyCode.S) || Input.GetKey(KeyCode.A) || Input.GetKey(KeyCode.D))
             {
                 return;
             }

@@ -137,7 +137,11 @@ public class GameTests : System.IDisposable
         Assert.Contains(areas, area => area.gameObject.name == "EndArea(Clone)");
         var joined = areas.SelectMany(area => area.doorways).Where(doorway => !doorway.gameObject.activeSelf).ToList();
         Assert.Equal(areas.Length - 1, joined.Count / 2);
-        Assert.All(joined, d => Assert.Single(joined, o => (o.transform.position - d.transform.position).sqrMagnitude < 1e-4f && (o.transform.forward + d.transform.forward).sqrMagnitude < 1e-4f));
+        bool Joins(Doorway d, Doorway o) => (o.transform.position - d.transform.position).sqrMagnitude < 1e-4f && (o.transform.forward + d.transform.forward).sqrMagnitude < 1e-4f;
+        Assert.All(joined, d => Assert.Single(joined, o => Joins(d, o)));
+        // Every branch ends by the boss depth, and a piece may join its parent through its first doorway too.
+        Assert.All(areas, area => Assert.True(System.Math.Abs(area.transform.position.x) + System.Math.Abs(area.transform.position.z) < 50.1f));
+        Assert.Contains(areas.Skip(1), area => area.doorways.Length > 1 && !area.doorways[0].gameObject.activeSelf && System.Array.IndexOf(areas, joined.Single(o => Joins(area.doorways[0], o)).transform.parent.GetComponent<Area>()) < System.Array.IndexOf(areas, area));
         var pieces = areas.Where(area => area.gameObject.name != "EndArea(Clone)").Select(area => area.transform.position).ToList();
         Assert.All(pieces, p => Assert.Single(pieces, o => System.Math.Abs(o.x - p.x) < 9.9f && System.Math.Abs(o.z - p.z) < 9.9f));
     }

@@ -43,6 +43,11 @@ namespace UnityEngine
 
         internal static bool Intersects(Bounds a, Bounds b) => Enumerable.Range(0, 3).All(i => a.min[i] < b.max[i] && b.min[i] < a.max[i]);
 
+        /// <summary>Nothing to do: the boxes are read from the transforms at each query.</summary>
+        public static void SyncTransforms()
+        {
+        }
+
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask)
         {
             var box = WorldBox(center, halfExtents, orientation);
