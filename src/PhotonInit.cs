@@ -27,8 +27,8 @@ public class PhotonInit : MonoBehaviourPunCallbacks
     {
         // Range with ints leaves out 999, so names run from _0 to _998; two players can get the
         // same name.
-        userId.text = "USER_" + UnityEngine.Random.Range(0, 999);
-        roomId.text = "ROOM_" + UnityEngine.Random.Range(0, 999);
+        userId.text = "USER_" + Random.Range(0, 999);
+        roomId.text = "ROOM_" + Random.Range(0, 999);
     }
 
     void Update() 
@@ -38,22 +38,22 @@ public class PhotonInit : MonoBehaviourPunCallbacks
 
     public override void OnConnectedToMaster()
 	{
-        UnityEngine.Debug.Log("Connect To Master !");
+        Debug.Log("Connect To Master !");
         //로비에 접속 
         PhotonNetwork.JoinLobby();
     }
     public override void OnJoinedLobby() 
 	{
-        UnityEngine.Debug.Log("Joined Lobby !");
+        Debug.Log("Joined Lobby !");
     }
 
     //만일 룸 접속 실패 할 경우 메세지를 출력   
     public override void OnJoinRandomFailed(short returnCode, string message)
     {
-        UnityEngine.Debug.Log("Failed Join room");
+        Debug.Log("Failed Join room");
         string roomName = roomId.text;
         PhotonNetwork.NickName = userId.text;
-        UnityEngine.PlayerPrefs.SetString("USER_ID", userId.text);
+        PlayerPrefs.SetString("USER_ID", userId.text);
         RoomOptions ro = new RoomOptions();
         ro.IsOpen = true;
         ro.IsVisible = true;
@@ -64,7 +64,7 @@ public class PhotonInit : MonoBehaviourPunCallbacks
     //룸 접속 완료했을 경우 
     public override void OnJoinedRoom()
     {
-        UnityEngine.Debug.Log("Joined Room");
+        Debug.Log("Joined Room");
         // The message queue is paused across the scene load so network messages are not handled
         // before the new scene's objects exist; Stage1_Manager.Start turns it back on.
         PhotonNetwork.IsMessageQueueRunning = false;
@@ -74,7 +74,7 @@ public class PhotonInit : MonoBehaviourPunCallbacks
     //RoomList에 있는 방을 돌면서 UI에 반영
     public override void OnRoomListUpdate(List<RoomInfo> roomList) 
     {
-        UnityEngine.Debug.Log("갱신");
+        Debug.Log("갱신");
         //#1. 기존에 생성되어 있는 RoomItem을 삭제
         GameObject[] tempRooms = GameObject.FindGameObjectsWithTag("ROOM_ITEM");
 
@@ -118,7 +118,7 @@ public class PhotonInit : MonoBehaviourPunCallbacks
 
         if (string.IsNullOrEmpty(userId))
         {
-            userId = "USER_" + UnityEngine.Random.Range(0, 999);
+            userId = "USER_" + Random.Range(0, 999);
         }
 
         return userId;
