@@ -47,7 +47,7 @@ public class PlayerCtrl : MonoBehaviourPunCallbacks, IPunObservable
 
         if (photonView.IsMine)
         {
-            Camera.main.GetComponent<FollowCam>().target = GetComponent<Transform>().Find("LookAt_DM").transform;
+            Camera.main.GetComponent<FollowCam>().target = transform.Find("LookAt_DM");
             MainCam = Camera.main.transform;
         }
 
@@ -110,7 +110,7 @@ public class PlayerCtrl : MonoBehaviourPunCallbacks, IPunObservable
         {
             // The muzzle aims at whatever the camera centre hits within 200 units; on a miss it
             // keeps its previous aim.
-            LunchPos.transform.LookAt(hit.point);
+            LunchPos.LookAt(hit.point);
             Debug.DrawRay(LunchPos.position, LunchPos.forward * 200.0f, Color.green);
         }
     }
