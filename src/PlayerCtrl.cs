@@ -69,13 +69,13 @@ public class PlayerCtrl : MonoBehaviourPunCallbacks, IPunObservable
                 case ControlState.MOVE:
                     {
                         InputHandling();
-                        CheackCtrlState();
+                        CheckCtrlState();
                         LunchPosRotCtrl();
                         UpdateState();
                     }
                     break;
                 case ControlState.ESC:
-                    CheackCtrlState();
+                    CheckCtrlState();
                     return;
                 default:
                     break;
@@ -115,7 +115,7 @@ public class PlayerCtrl : MonoBehaviourPunCallbacks, IPunObservable
         }
     }
 
-    void CheackCtrlState()
+    void CheckCtrlState()
     {
         if (Input.GetKeyDown(KeyCode.Escape))
         {
