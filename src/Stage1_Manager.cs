@@ -19,7 +19,7 @@ public class Stage1_Manager : GameManager
     {
         if (Input.GetKeyDown(KeyCode.Escape))
         {
-            TurnOffEscMenu();
+            ToggleEscMenu();
         }
     }
 
@@ -27,7 +27,7 @@ public class Stage1_Manager : GameManager
     /// Toggles the Escape menu; the cursor is shown and confined while it is open, hidden and
     /// locked while closed.
     /// </summary>
-    void TurnOffEscMenu() 
+    void ToggleEscMenu() 
     {
         if (!EscMenu.activeSelf)
         {

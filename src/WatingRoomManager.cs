@@ -56,7 +56,7 @@ public class WatingRoomManager : GameManager, IPunObservable
 
         if (Input.GetKeyDown(KeyCode.Escape))
         {
-            TurnOffEscMenu();
+            ToggleEscMenu();
         }
     }
 
@@ -64,7 +64,7 @@ public class WatingRoomManager : GameManager, IPunObservable
     /// Toggles the pause menu: the cursor is freed while it is shown and locked again when it is
     /// hidden.
     /// </summary>
-    void TurnOffEscMenu()
+    void ToggleEscMenu()
     {
         if (EscMenu.activeSelf == false)
         {
