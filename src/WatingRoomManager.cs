@@ -108,7 +108,7 @@ public class WatingRoomManager : GameManager, IPunObservable
     {
         // Flags are indexed by list position, and the list shrinks when someone leaves, so old
         // flags would point at the wrong players.
-        for(int i=0; i<4; i++)
+        for(int i=0; i<Ready.Length; i++)
         {
             Ready[i] = false;
         }
